@@ -49,6 +49,8 @@ public unsafe class PipeTests {
 
         world.directedConnections.Remove(first);
         Assert.DoesNotContain(body, frame<PipeBody>());
+        player.transform.position = new(0, 0, 150);
+        Assert.Empty(frame<PipeBody>());
     }
 
     [Fact]
