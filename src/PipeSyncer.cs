@@ -27,7 +27,7 @@ public class PipeSyncer {
 
     // spline behaviours
     Dictionary<PipeType, PipeSplineBehaviour> pipeSplinePrefabs = new();
-    Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>> pipeSplineObjecPools = new();
+    Dictionary<PipeType, GameObjectPool<PipeSplineBehaviour>> pipeSplineObjectPools = new();
     Dictionary<PipeLine, PipeSplineBehaviour> livePipeSplines = new();
 
     public PipeSyncer(World world) {
@@ -39,7 +39,7 @@ public class PipeSyncer {
 
             pipeSplinePrefabs[type] = Resources.Load<GameObject>("PipeSplinePrefab" + type.ToString()).GetComponent<PipeSplineBehaviour>();
             SUtil.ReleaseAssert(pipeSplinePrefabs[type] != null, "");
-            pipeSplineObjecPools[type] = new();
+            pipeSplineObjectPools[type] = new();
         }
     }
 
@@ -122,7 +122,7 @@ public class PipeSyncer {
         foreach (var (analog, liveObject) in livePipeSplines) {
             if (!isStillAlive(liveObject)) {
                 var l = liveObject;
-                pipeSplineObjecPools[analog.pipeType].destroy(l);
+                pipeSplineObjectPools[analog.pipeType].destroy(l);
                 (toDelete ??= new()).Add(analog);
             }
         }
@@ -138,7 +138,7 @@ public class PipeSyncer {
 
             var analog = v;
             if (!livePipeSplines.TryGetValue(analog, out var liveObject)) {
-                liveObject = pipeSplineObjecPools[analog.pipeType].instantiate(pipeSplinePrefabs[analog.pipeType]);
+                liveObject = pipeSplineObjectPools[analog.pipeType].instantiate(pipeSplinePrefabs[analog.pipeType]);
                 livePipeSplines[analog] = liveObject;
                 liveObject.transform.SetParent(SystemHolder.instance.liveListObject.transform);
 
