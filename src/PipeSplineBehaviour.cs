@@ -100,11 +100,11 @@ public class PipeSplineBehaviour : MonoBehaviour {
         var end1 = pipeLine.points[0].p;
         var end2 = pipeLine.points.Last().p;
 
-        float dir = (end1->consuming) ? (end1->distanceFromProducer < end2->distanceFromProducer ? -1 : 1) : (0);
+        float dir = end1->consuming ? (end1->distanceFromProducer < end2->distanceFromProducer ? -1 : 1) : 0;
         dir *= 0.5f;
 
         var type = end1->currentItemType;
-        var color = (Vector4)(Vector3)FluidPrototypes.instance[type].color;
+        var color = (Vector4)FluidPrototypes.instance[type].color;
         color.x *= 2;
         color.y *= 2;
         color.z *= 2;

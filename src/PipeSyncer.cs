@@ -80,8 +80,7 @@ public class PipeSyncer {
         List<PipeKey> toDelete = null;
         foreach (var (analog, liveObject) in livePipeBodies) {
             if (!isStillAlive(liveObject)) {
-                var l = liveObject;
-                pipeBodyObjectPools[analog.pipeType].destroy(l);
+                pipeBodyObjectPools[analog.pipeType].destroy(liveObject);
                 (toDelete ??= new()).Add(analog);
             }
         }
@@ -121,8 +120,7 @@ public class PipeSyncer {
         List<PipeLine> toDelete = null;
         foreach (var (analog, liveObject) in livePipeSplines) {
             if (!isStillAlive(liveObject)) {
-                var l = liveObject;
-                pipeSplineObjectPools[analog.pipeType].destroy(l);
+                pipeSplineObjectPools[analog.pipeType].destroy(liveObject);
                 (toDelete ??= new()).Add(analog);
             }
         }
@@ -136,10 +134,9 @@ public class PipeSyncer {
         foreach (var v in world.pipeLines) {
             if (!isWithinDistanceLimit(v, 90)) continue;
 
-            var analog = v;
-            if (!livePipeSplines.TryGetValue(analog, out var liveObject)) {
-                liveObject = pipeSplineObjectPools[analog.pipeType].instantiate(pipeSplinePrefabs[analog.pipeType]);
-                livePipeSplines[analog] = liveObject;
+            if (!livePipeSplines.TryGetValue(v, out var liveObject)) {
+                liveObject = pipeSplineObjectPools[v.pipeType].instantiate(pipeSplinePrefabs[v.pipeType]);
+                livePipeSplines[v] = liveObject;
                 liveObject.transform.SetParent(SystemHolder.instance.liveListObject.transform);
 
                 liveObject.setup(v);
