@@ -89,8 +89,8 @@ public class PipeSplineBehaviour : MonoBehaviour {
     }
 
     void Update() {
-        var a = 6ul; // only update materials 6th of the time
-        if ((((ulong)gameObject.GetInstanceID()) % a) != (SystemHolder.instance.world.data.currentTick % a)) {
+        var interval = 6ul; // only update materials 6th of the time
+        if ((ulong)gameObject.GetInstanceID() % interval != SystemHolder.instance.world.data.currentTick % interval) {
             return;
         }
         updateMaterial();

@@ -46,9 +46,9 @@ public class PipeSyncer {
     unsafe bool isStillAlive(PipeBody liveObject) {
         if (!world.directedConnections.Contains(liveObject.connection)) return false;
         var p = world.get(liveObject.connection.a);
-        var fd = world.get(liveObject.connection.b);
+        var p2 = world.get(liveObject.connection.b);
         float dist = (p->getPosition(world) - SystemHolder.instance.playerObject.transform.position).sqrMagnitude;
-        float dist2 = (fd->getPosition(world) - SystemHolder.instance.playerObject.transform.position).sqrMagnitude;
+        float dist2 = (p2->getPosition(world) - SystemHolder.instance.playerObject.transform.position).sqrMagnitude;
         if (Math.Min(dist, dist2) > 100 * 100) return false;
         return true;
     }
@@ -94,9 +94,9 @@ public class PipeSyncer {
         foreach (var conn in world.directedConnections) {
             {
                 var p = world.get(conn.a);
-                var fd = world.get(conn.b);
+                var p2 = world.get(conn.b);
                 float dist = (p->getPosition(world) - SystemHolder.instance.playerObject.transform.position).sqrMagnitude;
-                float dist2 = (fd->getPosition(world) - SystemHolder.instance.playerObject.transform.position).sqrMagnitude;
+                float dist2 = (p2->getPosition(world) - SystemHolder.instance.playerObject.transform.position).sqrMagnitude;
 
                 float closerDistance = Math.Min(dist, dist2);
 
